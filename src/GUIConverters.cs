@@ -1,0 +1,101 @@
+using Xamarin.Forms;
+using System.Globalization;
+using Plugin.BLE.Abstractions;
+using Plugin.BLE.Abstractions.Contracts;
+using System;
+
+namespace CalriNia
+{
+    class DeviceStatusToBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if ((DeviceState)value == DeviceState.Connected)
+                return true;
+            // True also when disconnected with no device, presumably so the control is usable for
+            // a new connection.
+            if ((DeviceState)value == DeviceState.Disconnected && App.BleCom.ConnectedDevice == null)
+                return true;
+            return false;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    class DeviceToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // With no device selected, shows the Display_Zero resource instead of a name.
+            if (value == null)
+                return AppResources.Display_Zero;
+
+            else
+                return ((IDevice)value).Name;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+    class DeviceStatusToButtonTextConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if ((DeviceState)value == DeviceState.Connected)
+                return AppResources.Device_Disconnect;
+            else
+                return AppResources.Device_Connect;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    class CurrentUsernameToBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if((string)value == AppResources.Status_NoUser)
+                return true;
+
+            return false;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    class CalibrationDateToBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Null or empty means no calibration date, so no reminder is flagged.
+            if(String.IsNullOrEmpty(value as string))
+                return false;
+
+            // Parses with the current culture, matching how User.CalibrationDate.ToString produced
+            // the string.
+            DateTime calibrationdate = DateTime.Parse(value as string);
+
+            // Check if it's 2 weeks since calibration
+            if(DateTime.Now.AddDays(-14) >= calibrationdate)
+                return true;
+
+            return false;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CalriNia
+{
+    public interface IFileHelper
+    {
+        string GetLocalFilePath(string filename);
+        string GetExternalFilePath(string filename);
+
+    }
+}

@@ -1,0 +1,70 @@
+using System.Linq;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows.Input;
+using Acr.UserDialogs;
+using Xamarin.Forms;
+
+namespace CalriNia
+{
+    public class LoginPageViewModel
+    {
+        private string login_passsword;
+
+        public ICommand Login_Command { get; set; }
+
+        public string Login_Password
+        {
+            get
+            {
+                return login_passsword;
+            }
+
+            set
+            {
+                if (login_passsword == value)
+                    return;
+                login_passsword = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public INavigation Navigation { get; set; }
+
+        public LoginPageViewModel(INavigation navigation)
+        {
+            Navigation = navigation;
+
+            Login_Command = new Command(Button_ClickedAsync);
+        }
+
+        private async void Button_ClickedAsync(object sender)
+        {
+            if (login_passsword != null && login_passsword.All(char.IsDigit) && login_passsword != "")
+            {
+                if (int.Parse(login_passsword) <= 11000 && int.Parse(login_passsword) >= 10000)
+                {
+                    UserDialogs.Instance.Toast("Success");
+                    App.uisettings.LoginSuccess = true;
+                }
+                else
+                {
+
+                    UserDialogs.Instance.Toast("Wrong PIN");
+                }
+            }
+            else
+            {
+
+                UserDialogs.Instance.Toast("Wrong PIN");
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void OnPropertyChanged([CallerMemberName]string name = "")
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+}
