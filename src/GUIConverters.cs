@@ -99,3 +99,83 @@ namespace CalriNia
         }
     }
 }
+
+namespace CalriNia
+{
+    class ZeroToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Zero means no reading yet.
+            if (value == null || System.Convert.ToInt32(value) == 0)
+                return AppResources.Display_Zero;
+            return value.ToString();
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    class UserToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // CurrentUsernameToBoolConverter compares against this text.
+            if (value == null)
+                return AppResources.Status_NoUser;
+            return ((User)value).Username;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    class SocToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // A state of charge of 0 is what BleCom holds without a module.
+            if (value == null || System.Convert.ToInt32(value) == 0)
+                return AppResources.Display_Zero;
+            return value + " %";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    class TteTtfToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The value counts units of the battery's timebase.
+            if (value == null || System.Convert.ToInt32(value) == 0)
+                return AppResources.Display_Zero;
+            return value.ToString();
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    class StringNullOrEmptyBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return !String.IsNullOrEmpty(value as string);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -41,6 +41,10 @@ namespace CalriNia
             {
                 Xamarin.Forms.Application.Current.MainPage = new NavigationPage(new LoginPage());
             }
+            else
+            {
+                App.UpdateMainPage();
+            }
 
         }
     }
