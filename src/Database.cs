@@ -80,7 +80,9 @@ namespace CalriNia
         public async Task<UISettings> GetUISettingsAsync(int id)
         {
             await initialized;
-            return await database.Table<UISettings>().Where(s => s.ID == id).FirstOrDefaultAsync();
+            // UISettings.ID has no setter, so sqlite-net keeps no column for it: the rows are
+            // filtered by the ID their constructor gives.
+            return (await database.Table<UISettings>().ToListAsync()).Find(s => s.ID == id);
         }
     }
 }
