@@ -19,7 +19,7 @@ namespace CalriNia
 
         public string GetExternalFilePath(string filename)
         {
-            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Documents");
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents");
             Directory.CreateDirectory(folder);
             return folder + "/" + filename;
         }

@@ -367,7 +367,7 @@ namespace Host
                         ((IMenuItemController)toolbarItem).Activate();
                         return null;
                     }
-                    var button = elements.Where(e => row == 0 || e.Item2 == row).Select(e => e.Item1).OfType<Button>().FirstOrDefault(b => b.Text == target || NameOf(b) == target);
+                    var button = elements.Where(e => row == 0 || e.Item2 == row).Select(e => e.Item1).OfType<Button>().FirstOrDefault(b => b.Text == target || NameOf(b) == target || (b.Text ?? "").StartsWith(target));
                     if (button == null)
                         return "no button " + rest;
                     if (!button.IsEnabled)
