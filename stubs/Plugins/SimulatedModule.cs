@@ -79,7 +79,7 @@ namespace Plugin.BLE
                 connectedAt = DateTime.Now;
                 samplesSent = 0;
                 beats = 0;
-                lastStatusMs = 0;
+                lastStatusMs = -STATUS_PERIOD_MS;
                 nextBeat = 0.3;
                 lastBeat = 0;
             }
