@@ -329,8 +329,12 @@ namespace Host
             {
                 return "error: " + e.Message + "\n" + Screen();
             }
-            Thread.Sleep(50);
-            Platform.Invoke(() => { });
+            // Lets what the command started (awaits, navigation) settle on the main thread.
+            for (int i = 0; i < 3; i++)
+            {
+                Thread.Sleep(30);
+                Platform.Invoke(() => { });
+            }
             return Screen();
         }
 

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CalriNia.Tests
+{
+    [Collection("Phone")]
+    public class StartTests
+    {
+        private readonly PhoneFixture phone;
+
+        public StartTests(PhoneFixture phone) { this.phone = phone; }
+
+        [Fact]
+        public void EveryMenuEntryOpensItsPage()
+        {
+            foreach (var (entry, shown) in new[] { ("Devices", "== Devices"), ("Users", "== Users"), ("Calibration", "== Calibration"), ("History", "tabs: *BP values | BP table | BP tendency | HP tendency"),
+                ("Settings", "== Settings"), ("Parameters", "tabs: *VT | SDNN | PWV"), ("About", "== About"), ("Measurement", "== Measurement") })
+            {
+                string screen = phone.Run("menu " + entry);
+                Assert.Contains(shown, screen);
+                Assert.DoesNotContain("(menu)", screen);
+            }
+        }
+
+        [Fact]
+        public void CreditsShowEachLibrarysLicenceAndHomepage()
+        {
+            phone.Run("menu About", "tap Credits");
+            phone.WaitFor(() => phone.Host.VisiblePage is CreditPage);
+            Assert.Equal(15, phone.OnMain(() => ((ListView)((ContentPage)phone.Host.VisiblePage).Content).ItemsSource.Cast<object>().Count()));
+
+            string licence = phone.Run("tap License 7");
+            Assert.Contains("Apache License, Version 2.0", licence);
+            phone.Run("ok");
+            Assert.Contains("Browser opens https://github.com/xabre/xamarin-bluetooth-le", phone.Run("tap Homepage 7"));
+        }
+
+        [Fact]
+        public void LoginAcceptsAPinFrom10000To11000()
+        {
+            phone.OnMain(() => Application.Current.MainPage = new NavigationPage(new LoginPage()));
+            try
+            {
+                Assert.Contains("Toast: Wrong PIN", phone.Run("enter entPassword 9999", "tap btnLogin"));
+                Assert.Contains("Toast: Wrong PIN", phone.Run("enter entPassword 10a00", "tap btnLogin"));
+                Assert.Contains("Toast: Success", phone.Run("enter entPassword 11000") + phone.Run("tap btnLogin"));
+                Assert.True(App.uisettings.LoginSuccess);
+            }
+            finally
+            {
+                phone.OnMain(() => { App.UpdateMainPage(); return true; });
+                phone.Run("ok");
+            }
+        }
+
+        [Fact]
+        public void StartShowsTheSplashThenTheMainPage()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "calrinia-start-" + Guid.NewGuid().ToString("N"));
+            string output = Phone.RunHost(folder, "yes", "wait 3.5", "ok", "menu");
+
+            Assert.StartsWith("== SplashPage", output);
+            Assert.Contains("dialog: Permission: Allow the app access to Location?", output);
+            string main = output.Substring(output.IndexOf("> wait 3.5"));
+            Assert.Contains("== Measurement", main);
+            Assert.Contains("dialog: No user is chosen.", main);
+            string menu = output.Substring(output.IndexOf("> menu"));
+            Assert.Equal(8, menu.Split('\n').Count(l => l.StartsWith("  row ") && !l.Contains("image")));
+        }
+    }
+}
