@@ -119,14 +119,15 @@ namespace CalriNia
                     }
 
 
-                    (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(DevicesPage)));
+                    Device.BeginInvokeOnMainThread(() => (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(DevicesPage))));
                 }
             }
 
             // Show the Devices Page, if there is no last device to connect to
             else
             {
-                (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(DevicesPage)));
+                // Runs after the main page that is being built here has been put up.
+                Device.BeginInvokeOnMainThread(() => (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(DevicesPage))));
             }
         }
     }

@@ -34,6 +34,8 @@ namespace Host
         private readonly HostDeviceInfo deviceInfo = new HostDeviceInfo();
         private List<Page> shownChain = new List<Page>();
         private Size laidOutSize;
+        // What was said since the current command began: each screen of the command shows it.
+        private readonly List<string> shownMessages = new List<string>();
 
         public PlatformServices Platform { get; }
         public App App { get; private set; }
@@ -235,7 +237,8 @@ namespace Host
                 }
                 foreach (var prompt in Phone.Prompts)
                     text.AppendLine("dialog: " + prompt);
-                foreach (var message in Phone.TakeMessages())
+                shownMessages.AddRange(Phone.TakeMessages());
+                foreach (var message in shownMessages)
                     text.AppendLine(message);
                 return text.ToString();
             });
@@ -294,6 +297,7 @@ namespace Host
             if (words.Length == 0)
                 return Screen();
             string rest = line.Trim().Substring(words[0].Length).Trim();
+            Platform.Invoke(() => shownMessages.Clear());
             try
             {
                 switch (words[0].ToLowerInvariant())

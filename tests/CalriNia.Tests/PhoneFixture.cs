@@ -33,9 +33,15 @@ namespace CalriNia.Tests
     /// <summary>Helpers for driving the phone as a person would.</summary>
     public static class Phone
     {
+        /// <summary>Carries out the commands; returns every screen they showed.</summary>
         public static string Run(this PhoneFixture phone, params string[] commands)
         {
-            return commands.Select(c => phone.Host.Run(c)).LastOrDefault();
+            return string.Concat(commands.Select(c => phone.Host.Run(c)));
+        }
+
+        public static void Shows(this string screen, string text)
+        {
+            Assert.True(screen.Contains(text), "expected \"" + text + "\" on the screen:\n" + screen);
         }
 
         public static T OnMain<T>(this PhoneFixture phone, Func<T> function)
@@ -48,7 +54,8 @@ namespace CalriNia.Tests
             var until = DateTime.Now.AddSeconds(seconds);
             while (!phone.OnMain(condition))
             {
-                Assert.True(DateTime.Now < until, "timed out waiting");
+                if (DateTime.Now > until)
+                    Assert.Fail("timed out waiting; the phone shows:\n" + phone.Host.Screen());
                 Thread.Sleep(100);
             }
         }
@@ -64,8 +71,13 @@ namespace CalriNia.Tests
             phone.WaitFor(() => App.BleCom.ConnectedDevice == null);
             phone.Run("menu Devices");
             phone.WaitFor(() => phone.Host.Screen().Contains(Module(number).Name));
+            var before = phone.OnMain(() => Xamarin.Forms.Application.Current.MainPage);
             phone.Run("tap Connect " + number);
-            phone.WaitFor(() => App.BleCom.ConnectedDevice == Module(number) && App.BleCom.SoC > 0, 10);
+            // Connected, the app puts up a new main page with the measurement page.
+            phone.WaitFor(() => App.BleCom.ConnectedDevice == Module(number) && App.BleCom.SoC > 0 && Xamarin.Forms.Application.Current.MainPage != before, 10);
+            phone.Run("wait 0.2");
+            if (Stubs.Phone.Prompts.Count > 0)
+                phone.Run("ok");
         }
 
         /// <summary>Waits until the module reports blood pressure (12 beats after connecting).</summary>

@@ -28,7 +28,8 @@ namespace CalriNia.Tests
         [Fact]
         public void CreditsShowEachLibrarysLicenceAndHomepage()
         {
-            phone.Run("menu About", "tap Credits");
+            Assert.Contains("== About", phone.Run("menu About"));
+            Assert.Contains("== Credits", phone.Run("tap Credits"));
             phone.WaitFor(() => phone.Host.VisiblePage is CreditPage);
             Assert.Equal(15, phone.OnMain(() => ((ListView)((ContentPage)phone.Host.VisiblePage).Content).ItemsSource.Cast<object>().Count()));
 
