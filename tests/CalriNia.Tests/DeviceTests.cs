@@ -61,7 +61,7 @@ namespace CalriNia.Tests
             phone.WaitFor(() => System.Text.RegularExpressions.Regex.IsMatch(phone.Host.Screen(), @"HR\n\d+\n\d+\n\d+\n"), 6);
 
             string landscape = phone.Run("rotate", "wait 0.3");
-            Assert.True(phone.OnMain(() => App.ScreenWidth > App.ScreenHeight));
+            phone.WaitFor(() => App.ScreenWidth > App.ScreenHeight, 3);
             Assert.DoesNotContain("canvas skEcg: 340x128", landscape);
             phone.Run("rotate");
         }

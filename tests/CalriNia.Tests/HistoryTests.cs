@@ -29,7 +29,8 @@ namespace CalriNia.Tests
             }
             int row = (await App.DataStorage.Database.GetUsersAsync()).FindIndex(u => u.ID == user.ID) + 1;
             phone.Run("menu Users", "wait 0.3", "row " + row);
-            phone.WaitFor(() => App.DataStorage.CurrentUser?.ID == user.ID && App.DataStorage.CurrentUser.Measurements?.Count == measurements.Length);
+            // Readings of a connected module join the loaded ones.
+            phone.WaitFor(() => App.DataStorage.CurrentUser?.ID == user.ID && measurements.All(m => App.DataStorage.CurrentUser.Measurements?.Any(x => x.ID == m.ID) == true));
             return user;
         }
 
@@ -54,6 +55,8 @@ namespace CalriNia.Tests
         public async Task HistoryShowsTheReadingsOfTheWindowAndTheDailyAverages()
         {
             var today = DateTime.Today;
+            phone.OnMain(() => App.BleCom.DisconnectFromDevice());
+            phone.WaitFor(() => App.BleCom.ConnectedDevice == null);
             await ChooseUserWith("Jana",
                 M(today.AddDays(-40).AddHours(9), 150, 95),
                 M(today.AddDays(-5).AddHours(9), 0, 0, 70),
