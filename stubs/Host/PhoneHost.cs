@@ -55,9 +55,24 @@ namespace Host
             SKCanvasView.IsShown = view => Platform.Invoke(() => IsShown(view));
         }
 
+        private static string SwitchesFile { get { return Path.Combine(Phone.DataFolder, "switches.txt"); } }
+
+        /// <summary>The phone's Bluetooth and location switches stay as they were left.</summary>
+        private static void Switch(string name, bool on)
+        {
+            if (name == "bluetooth")
+                Radio.Instance.SwitchBluetooth(on);
+            else
+                PermissionHandler.LocationOn = on;
+            File.WriteAllLines(SwitchesFile, new[] { "bluetooth " + (Radio.Instance.IsOn ? "on" : "off"), "location " + (PermissionHandler.LocationOn ? "on" : "off") });
+        }
+
         /// <summary>Brings the phone up with the app started, as a tap on its icon does.</summary>
         public static PhoneHost Start()
         {
+            if (File.Exists(SwitchesFile))
+                foreach (var line in File.ReadAllLines(SwitchesFile).Select(l => l.Split(' ')))
+                    Switch(line[0], line[1] == "on");
             var host = new PhoneHost();
             host.Platform.Invoke(() =>
             {
@@ -116,10 +131,9 @@ namespace Host
                         ((IMasterDetailPageController)master).MasterBounds = new Rectangle(0, 0, screen.Width * 0.8, screen.Height);
                         ((IMasterDetailPageController)master).DetailBounds = screen;
                     }
-                    page.Layout(page is MasterDetailPage || page == chain[0] || page.Parent is MasterDetailPage ? screen : page.Bounds.IsEmpty ? screen : page.Bounds);
+                    // Every page of the chain fills the screen (the host draws no bars).
+                    page.Layout(screen);
                 }
-                if (chain.LastOrDefault() is Page leaf && leaf.Bounds.Size != screen.Size)
-                    leaf.Layout(screen);
             }
             if (!chain.SequenceEqual(shownChain))
             {
@@ -169,11 +183,9 @@ namespace Host
             IEnumerable<Element> children;
             if (element is ListView listView)
             {
-                var cells = new List<Element>();
                 if (listView.HeaderElement != null)
-                    cells.Add(listView.HeaderElement);
-                foreach (var child in Elements(listView.HeaderElement ?? new Label { IsVisible = false }).Skip(1))
-                    yield return child;
+                    foreach (var child in Elements(listView.HeaderElement))
+                        yield return child;
                 int n = 0;
                 foreach (Cell cell in listView.TemplatedItems)
                 {
@@ -306,10 +318,8 @@ namespace Host
                         Thread.Sleep(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
                         break;
                     case "bluetooth":
-                        Radio.Instance.SwitchBluetooth(rest == "on");
-                        break;
                     case "location":
-                        PermissionHandler.LocationOn = rest == "on";
+                        Switch(words[0], rest == "on");
                         break;
                     case "yes":
                     case "no":

@@ -61,10 +61,16 @@ namespace CalriNia.Tests
         public void StartShowsTheSplashThenTheMainPage()
         {
             string folder = Path.Combine(Path.GetTempPath(), "calrinia-start-" + Guid.NewGuid().ToString("N"));
-            string output = Phone.RunHost(folder, "yes", "wait 3.5", "ok", "menu");
+            // The phone's Bluetooth and location are off when the app starts.
+            Phone.RunHost(folder, "bluetooth off", "location off");
+            string output = Phone.RunHost(folder, "ok", "ok", "yes", "wait 3.5", "ok", "menu");
 
             Assert.StartsWith("== SplashPage", output);
-            Assert.Contains("dialog: Permission: Allow the app access to Location?", output);
+            output.Shows("dialog: Warning: Please switch Bluetooth on to connect to the module. [OK]");
+            output.Shows("Phone settings open: Bluetooth");
+            output.Shows("dialog: Warning: Please switch location on: the phone needs it to find Bluetooth modules. [OK]");
+            output.Shows("Phone settings open: Location");
+            output.Shows("dialog: Permission: Allow the app access to Location?");
             string main = output.Substring(output.IndexOf("> wait 3.5"));
             Assert.Contains("== Measurement", main);
             Assert.Contains("dialog: No user is chosen.", main);
