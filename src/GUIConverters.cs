@@ -150,20 +150,11 @@ namespace CalriNia
         }
     }
 
-    class TteTtfToStringConverter : IValueConverter
+    /// <summary>
+    /// Time to empty/full counts units of the battery's timebase; 0 is shown as no value.
+    /// </summary>
+    class TteTtfToStringConverter : ZeroToStringConverter
     {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            // The value counts units of the battery's timebase.
-            if (value == null || System.Convert.ToInt32(value) == 0)
-                return AppResources.Display_Zero;
-            return value.ToString();
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
-        }
     }
 
     class StringNullOrEmptyBoolConverter : IValueConverter
