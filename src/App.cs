@@ -16,7 +16,7 @@ namespace CalriNia
         public static Calc Calc { get; private set; }
         public static Permissions Permissions { get; private set; }
         public static FileIO FileIO { get; private set; }
-        public static UISettings uisettings { get; private set; }
+        public static UISettings uisettings { get; set; }
 
         public static double ScreenWidth { get; set; }
         public static double ScreenHeight { get; set; }
@@ -25,7 +25,8 @@ namespace CalriNia
         public static bool TryReconnect { get; set; }
         /// <summary>True once start-up is done.</summary>
         public static bool Initialized { get; set; }
-        public static bool LoginSuccess { get; set; }
+        /// <summary>The stored record of the previous login says it succeeded.</summary>
+        public static bool LoginSuccess { get { return uisettings.LoginSuccess; } }
         #endregion
 
         private const int NOTIFICATION_MORNING_ID = 1;
@@ -50,11 +51,12 @@ namespace CalriNia
 
         protected override async void OnStart()
         {
+            // The splash page reads the previous login when its animation ends.
+            await DataStorage.LoadUISettings();
             // BLE scanning needs Bluetooth, location and the location permission on a phone.
             await Permissions.ShowBluetoothSetting();
             await Permissions.ShowLocationSetting();
             await Permissions.CheckLocationPermission();
-            DataStorage.LoadUISettings();
             ScheduleNotifications();
             Initialized = true;
         }

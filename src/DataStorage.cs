@@ -237,9 +237,9 @@ namespace CalriNia
         /// <summary>
         /// Loads the user interface settings from the database.
         /// </summary>
-        public void LoadUISettings()
+        public Task LoadUISettings()
         {
-            Task.Run(() => { return Database.GetUISettingsAsync(0); });
+            return Task.Run(async () => { App.uisettings = await Database.GetUISettingsAsync(0) ?? App.uisettings; });
         }
 
         #region Event Handlers

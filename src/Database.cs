@@ -84,5 +84,15 @@ namespace CalriNia
             // filtered by the ID their constructor gives.
             return (await database.Table<UISettings>().ToListAsync()).Find(s => s.ID == id);
         }
+
+        /// <summary>
+        /// Stores the UI settings as the one row of their table.
+        /// </summary>
+        public async Task<int> SaveUISettingsAsync(UISettings settings)
+        {
+            await initialized;
+            await database.DeleteAllAsync<UISettings>();
+            return await database.InsertAsync(settings);
+        }
     }
 }

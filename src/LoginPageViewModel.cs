@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -46,6 +47,9 @@ namespace CalriNia
                 {
                     UserDialogs.Instance.Toast("Success");
                     App.uisettings.LoginSuccess = true;
+                    App.uisettings.LoginDate = DateTime.Now;
+                    await App.DataStorage.Database.SaveUISettingsAsync(App.uisettings);
+                    App.UpdateMainPage();
                 }
                 else
                 {

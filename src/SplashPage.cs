@@ -35,8 +35,6 @@ namespace CalriNia
             await splashImage.ScaleTo(1, 2000);
             await splashImage.FadeTo(0, 500);
 
-            // Set to true just before the check, so the login page is never shown from here.
-            App.LoginSuccess = true;
             if (!App.LoginSuccess)
             {
                 Xamarin.Forms.Application.Current.MainPage = new NavigationPage(new LoginPage());

@@ -120,7 +120,7 @@ namespace CalriNia.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "calrinia-reconnect-" + Guid.NewGuid().ToString("N"));
             // Reconnect on, no module stored yet: the devices page opens.
-            string first = Phone.RunHost(folder, "yes", "wait 3", "menu Settings", "toggle swiReconnect", "wait 0.5", "quit");
+            string first = Phone.RunHost(folder, "yes", "wait 3", "enter entPassword 10000", "tap btnLogin", "wait 0.5", "menu Settings", "toggle swiReconnect", "wait 0.5", "quit");
             string second = Phone.RunHost(folder, "wait 3.5", "wait 1", "tap Connect 1", "wait 1");
             string third = Phone.RunHost(folder, "wait 3.5", "wait 1", "menu");
 

@@ -156,7 +156,7 @@ namespace CalriNia.Tests
         public void SettingsLastAcrossARestart()
         {
             string folder = Path.Combine(Path.GetTempPath(), "calrinia-settings-" + Guid.NewGuid().ToString("N"));
-            Phone.RunHost(folder, "yes", "wait 3", "ok", "menu Settings", "toggle swiLogging", "toggle swiRealTime", "toggle swiDemoData", "toggle swiReconnect",
+            Phone.RunHost(folder, "yes", "wait 3", "enter entPassword 10000", "tap btnLogin", "wait 0.5", "ok", "menu Settings", "toggle swiLogging", "toggle swiRealTime", "toggle swiDemoData", "toggle swiReconnect",
                 "pick picTimeframe 4", "pick picRegion 2", "pick picZoom 1", "time tpMorning 07:15", "time tpEvening 21:30");
             string settings = Phone.RunHost(folder, "wait 3", "menu Settings");
             settings = settings.Substring(settings.LastIndexOf("== Settings"));

@@ -16,7 +16,7 @@ namespace CalriNia.Tests
         public void ChoosingGermanShowsEveryPageInGermanAfterARestart()
         {
             string folder = Path.Combine(Path.GetTempPath(), "calrinia-language-" + Guid.NewGuid().ToString("N"));
-            Phone.RunHost(folder, "yes", "wait 3", "ok", "menu Settings", "pick picLanguage 1");
+            Phone.RunHost(folder, "yes", "wait 3", "enter entPassword 10000", "tap btnLogin", "wait 0.5", "ok", "menu Settings", "pick picLanguage 1");
             string german = Phone.RunHost(folder, "wait 3", "menu", "menu Info", "menu Benutzer", "tap Hinzufügen");
 
             german.Shows("dialog: Kein Benutzer gewählt.");

@@ -22,6 +22,9 @@ namespace CalriNia.Tests
             Host = PhoneHost.Start();
             Phone.WaitFor(this, () => Stubs.Phone.Prompts.Count > 0);
             Host.Run("yes");
+            Phone.WaitFor(this, () => Host.VisiblePage is LoginPage);
+            Host.Run("enter entPassword 10000");
+            Host.Run("tap btnLogin");
             Phone.WaitFor(this, () => App.Initialized && Xamarin.Forms.Application.Current.MainPage is MainPage, 10);
             Host.Run("ok");
         }

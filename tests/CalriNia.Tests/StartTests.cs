@@ -40,21 +40,23 @@ namespace CalriNia.Tests
         }
 
         [Fact]
-        public void LoginAcceptsAPinFrom10000To11000()
+        public void LoginTakesAPinFrom10000To11000AndTheNextStartSkipsIt()
         {
-            phone.OnMain(() => Application.Current.MainPage = new NavigationPage(new LoginPage()));
-            try
+            string folder = Path.Combine(Path.GetTempPath(), "calrinia-login-" + Guid.NewGuid().ToString("N"));
+            string[] screens = Phone.RunHost(folder, "yes", "wait 3", "enter entPassword 9999", "tap btnLogin", "enter entPassword 10a00", "tap btnLogin",
+                "enter entPassword 11000", "tap btnLogin", "wait 0.5").Split("\n> ");
+            string next = Phone.RunHost(folder, "wait 3");
+
+            Assert.StartsWith("wait 3\n== Login\n", screens[2]);
+            foreach (var wrong in new[] { screens[4], screens[6] })
             {
-                Assert.Contains("Toast: Wrong PIN", phone.Run("enter entPassword 9999", "tap btnLogin"));
-                Assert.Contains("Toast: Wrong PIN", phone.Run("enter entPassword 10a00", "tap btnLogin"));
-                Assert.Contains("Toast: Success", phone.Run("enter entPassword 11000") + phone.Run("tap btnLogin"));
-                Assert.True(App.uisettings.LoginSuccess);
+                Assert.StartsWith("tap btnLogin\n== Login\n", wrong);
+                wrong.Shows("Toast: Wrong PIN");
             }
-            finally
-            {
-                phone.OnMain(() => { App.UpdateMainPage(); return true; });
-                phone.Run("ok");
-            }
+            screens[8].Shows("Toast: Success");
+            Assert.StartsWith("wait 0.5\n== Measurement\n", screens[9]);
+            Assert.StartsWith("wait 3\n== Measurement\n", next.Substring(next.IndexOf("> ") + 2));
+            Assert.DoesNotContain("== Login", next);
         }
 
         [Fact]
@@ -63,7 +65,7 @@ namespace CalriNia.Tests
             string folder = Path.Combine(Path.GetTempPath(), "calrinia-start-" + Guid.NewGuid().ToString("N"));
             // The phone's Bluetooth and location are off when the app starts.
             Phone.RunHost(folder, "bluetooth off", "location off");
-            string output = Phone.RunHost(folder, "ok", "ok", "yes", "wait 3.5", "ok", "menu");
+            string output = Phone.RunHost(folder, "ok", "ok", "yes", "wait 3.5", "enter entPassword 10000", "tap btnLogin", "wait 0.5", "ok", "menu");
 
             Assert.StartsWith("== SplashPage", output);
             output.Shows("dialog: Warning: Please switch Bluetooth on to connect to the module. [OK]");
@@ -71,7 +73,8 @@ namespace CalriNia.Tests
             output.Shows("dialog: Warning: Please switch location on: the phone needs it to find Bluetooth modules. [OK]");
             output.Shows("Phone settings open: Location");
             output.Shows("dialog: Permission: Allow the app access to Location?");
-            string main = output.Substring(output.IndexOf("> wait 3.5"));
+            output.Substring(output.IndexOf("> wait 3.5")).Shows("== Login");
+            string main = output.Substring(output.IndexOf("> wait 0.5"));
             Assert.Contains("== Measurement", main);
             Assert.Contains("dialog: No user is chosen.", main);
             string menu = output.Substring(output.IndexOf("> menu"));
