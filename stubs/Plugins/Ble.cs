@@ -15,7 +15,6 @@ using Stubs;
 namespace Plugin.BLE.Abstractions
 {
     public enum DeviceState { Disconnected, Connecting, Connected, Limited }
-    public enum BluetoothState { Unknown, Unavailable, Unauthorized, TurningOn, On, TurningOff, Off }
     public enum ScanMode { Passive, LowPower, Balanced, LowLatency }
     public enum ConnectionInterval { Normal, High, Low }
     public enum CharacteristicWriteType { Default, WithResponse, WithoutResponse }
@@ -24,12 +23,7 @@ namespace Plugin.BLE.Abstractions
     {
         public ConnectParameters(bool autoconnect = false, bool forceBleTransport = false)
         {
-            AutoConnect = autoconnect;
-            ForceBleTransport = forceBleTransport;
         }
-
-        public bool AutoConnect { get; }
-        public bool ForceBleTransport { get; }
     }
 }
 
@@ -42,7 +36,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class DeviceErrorEventArgs : DeviceEventArgs
     {
-        public string ErrorMessage { get; set; }
     }
 
     public class CharacteristicUpdatedEventArgs : System.EventArgs
@@ -56,14 +49,9 @@ namespace Plugin.BLE.Abstractions.Exceptions
 {
     public class DeviceConnectionException : Exception
     {
-        public DeviceConnectionException(Guid deviceId, string deviceName, string message) : base(message)
+        public DeviceConnectionException(string message) : base(message)
         {
-            DeviceId = deviceId;
-            DeviceName = deviceName;
         }
-
-        public Guid DeviceId { get; }
-        public string DeviceName { get; }
     }
 }
 
@@ -71,7 +59,6 @@ namespace Plugin.BLE.Abstractions.Contracts
 {
     public interface IBluetoothLE
     {
-        BluetoothState State { get; }
         bool IsOn { get; }
         IAdapter Adapter { get; }
     }
@@ -83,7 +70,6 @@ namespace Plugin.BLE.Abstractions.Contracts
         event EventHandler<DeviceEventArgs> DeviceDisconnected;
         event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost;
         event EventHandler ScanTimeoutElapsed;
-        bool IsScanning { get; }
         int ScanTimeout { get; set; }
         ScanMode ScanMode { get; set; }
         Task StartScanningForDevicesAsync(Guid[] serviceUuids = null, Func<IDevice, bool> deviceFilter = null, bool allowDuplicatesKey = false, CancellationToken cancellationToken = default(CancellationToken));
@@ -150,10 +136,8 @@ namespace Plugin.BLE
         public event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost;
         public event EventHandler ScanTimeoutElapsed;
 
-        public BluetoothState State { get { return isOn ? BluetoothState.On : BluetoothState.Off; } }
         public bool IsOn { get { return isOn; } }
         public IAdapter Adapter { get { return this; } }
-        public bool IsScanning { get { return scan != null; } }
         public int ScanTimeout { get; set; } = 10000;
         public ScanMode ScanMode { get; set; }
 
@@ -167,7 +151,7 @@ namespace Plugin.BLE
                 foreach (var module in InRange.Where(m => m.State == DeviceState.Connected))
                 {
                     module.Disconnect();
-                    Phone.OnMainThread(() => DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = module, ErrorMessage = "Bluetooth switched off" }));
+                    Phone.OnMainThread(() => DeviceConnectionLost?.Invoke(this, new DeviceErrorEventArgs { Device = module }));
                 }
             }
         }
@@ -216,7 +200,7 @@ namespace Plugin.BLE
             // Connecting takes a moment, and the caller may give up meanwhile.
             await Task.Delay(500, cancellationToken);
             if (!isOn || module == null || !module.PoweredOn || module.Name == null)
-                throw new DeviceConnectionException(deviceGuid, module?.Name, "Device not found or not connectable");
+                throw new DeviceConnectionException("Device not found or not connectable");
             module.Connect();
             module.ShutDown = () =>
             {

@@ -10,7 +10,6 @@ namespace Plugin.LocalNotifications.Abstractions
 {
     public interface ILocalNotifications
     {
-        void Show(string title, string body, int id = 0);
         void Show(string title, string body, int id, DateTime notifyTime);
         void Cancel(int id);
     }
@@ -29,11 +28,6 @@ namespace Plugin.LocalNotifications
 
         /// <summary>The notifications waiting for their time, by id: when, title and text.</summary>
         public static readonly Dictionary<int, Tuple<DateTime, string, string>> Scheduled = new Dictionary<int, Tuple<DateTime, string, string>>();
-
-        public void Show(string title, string body, int id = 0)
-        {
-            Show(title, body, id, DateTime.Now);
-        }
 
         public void Show(string title, string body, int id, DateTime notifyTime)
         {

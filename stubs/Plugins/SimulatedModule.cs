@@ -1,7 +1,7 @@
 // Stand-in for the blood-pressure sensor module (a device, not to be had here), behind the
-// Plugin.BLE stand-in. It keeps the packet layout of shared/protocol.md: while notifications are
-// on it streams ECG and pulse at 200 samples/s, one HEALTH_PARAMS per beat and a STATUS every 5 s,
-// and it answers USER_DATA, GET_STATUS and SHUTDOWN written to it.
+// Plugin.BLE stand-in. It keeps the packet layout that the comments of src/NautilusCom_t.cs give:
+// while notifications are on it streams ECG and pulse at 200 samples/s, one HEALTH_PARAMS per
+// beat and a STATUS every 5 s, and it answers USER_DATA, GET_STATUS and SHUTDOWN written to it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -142,7 +142,7 @@ namespace Plugin.BLE
         /// <summary>ECG in volts, t seconds after the last R peak: R peak, T wave, P wave.</summary>
         private double Ecg(double t)
         {
-            return 1.2 * Gauss(t, 0, 0.012) - 0.15 * Gauss(t, 0.03, 0.01) + 0.3 * Gauss(t, 0.28, 0.05) + 0.1 * Gauss(t, rr - 0.16, 0.03);
+            return 0.6 * Gauss(t, 0, 0.012) - 0.075 * Gauss(t, 0.03, 0.01) + 0.15 * Gauss(t, 0.28, 0.05) + 0.05 * Gauss(t, rr - 0.16, 0.03);
         }
 
         /// <summary>Pulse wave (raw counts around 0), arriving ptt seconds after the R peak.</summary>
@@ -152,7 +152,7 @@ namespace Plugin.BLE
             if (s < 0)
                 s += rr;
             double wave = s < 0.12 ? s / 0.12 : Math.Exp(-(s - 0.12) / 0.25);
-            return -1000 + 2200 * wave;
+            return -500 + 1000 * wave;
         }
 
         private static double Gauss(double t, double center, double width)

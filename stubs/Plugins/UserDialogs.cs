@@ -41,7 +41,7 @@ namespace Acr.UserDialogs
 
     public class UserDialogs : IUserDialogs
     {
-        public static IUserDialogs Instance { get; set; } = new UserDialogs();
+        public static IUserDialogs Instance { get; } = new UserDialogs();
 
         private class ProgressDialog : IProgressDialog
         {

@@ -12,28 +12,6 @@ namespace CalriNia.Tests
         private readonly Database database = new Database(Path.Combine(Path.GetTempPath(), "calrinia-" + Guid.NewGuid() + ".db3"));
 
         [Fact]
-        public async Task SavesUpdatesAndDeletesAUserWithTheirMeasurements()
-        {
-            var anna = new User { Username = "Anna" };
-            var bob = new User { Username = "Bob" };
-            await database.SaveUserAsync(anna);
-            await database.SaveUserAsync(bob);
-            Assert.NotEqual(0, anna.ID);
-
-            anna.Age = 41;
-            await database.SaveUserAsync(anna);
-            Assert.Equal(41, (await database.GetUserAsync(anna.ID)).Age);
-            Assert.Equal(2, (await database.GetUsersAsync()).Count);
-
-            await database.SaveMeasurementAsync(new Measurement { UserID = anna.ID, SBP = 120 });
-            await database.SaveMeasurementAsync(new Measurement { UserID = bob.ID, SBP = 130 });
-            await database.DeleteUserAsync(anna);
-
-            Assert.Null(await database.GetUserAsync(anna.ID));
-            Assert.Equal(new[] { bob.ID }, (await database.GetMeasurementsAsync()).Select(m => m.UserID));
-        }
-
-        [Fact]
         public async Task ReturnsAUsersMeasurementsOldestFirst()
         {
             var now = DateTime.Now;

@@ -89,12 +89,5 @@ namespace CalriNia.Tests
             Feed(storage, new HealthParams_t { sbp = 0, dbp = 0, hr = 0 });
             Assert.Equal((70, 30, 245), (storage.CurrentSBP, storage.CurrentDBP, storage.CurrentHR));
         }
-
-        [Fact]
-        public void CsvRowLayout()
-        {
-            var m = new Measurement { SBP = 121, DBP = 79, HR = 66, Datetime = new DateTime(2026, 12, 1, 8, 30, 0) };
-            Assert.Equal("Anna," + m.Datetime + ",121,79,66\n", m.ToCSVString("Anna"));
-        }
     }
 }

@@ -74,7 +74,9 @@ namespace CalriNia.Tests
         public async Task DeletingTheChosenUserClearsItAndItsReadings()
         {
             var gina = await AddUser("Gina", 45);
+            var ivo = await AddUser("Ivo", 39);
             await Database.SaveMeasurementAsync(new Measurement { UserID = gina.ID, SBP = 120 });
+            await Database.SaveMeasurementAsync(new Measurement { UserID = ivo.ID, SBP = 125 });
             phone.Connect(1);
             phone.Run("menu Users", "wait 0.3", "row " + await RowOf(gina));
             phone.WaitFor(() => App.DataStorage.CurrentUser?.ID == gina.ID);
@@ -86,6 +88,7 @@ namespace CalriNia.Tests
 
             Assert.Null((await Database.GetUserAsync(gina.ID)));
             Assert.DoesNotContain((await Database.GetMeasurementsAsync()), m => m.UserID == gina.ID);
+            Assert.Contains((await Database.GetMeasurementsAsync()), m => m.UserID == ivo.ID);
             Assert.Null(phone.OnMain(() => App.DataStorage.CurrentUser));
             phone.WaitFor(() => Phone.Module(1).UserData[1] == 0);
         }
