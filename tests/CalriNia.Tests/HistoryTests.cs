@@ -55,7 +55,7 @@ namespace CalriNia.Tests
         public async Task HistoryShowsTheReadingsOfTheWindowAndTheDailyAverages()
         {
             var today = DateTime.Today;
-            phone.OnMain(() => App.BleCom.DisconnectFromDevice());
+            await phone.OnMain(() => App.BleCom.DisconnectFromDevice());
             phone.WaitFor(() => App.BleCom.ConnectedDevice == null);
             await ChooseUserWith("Jana",
                 M(today.AddDays(-40).AddHours(9), 150, 95),
