@@ -106,8 +106,8 @@ namespace CalriNia
         public void StartScanningForDevices()
         {
             IsScanning = true;
-            // The scan is not awaited. IsScanning is cleared again by ScanTimeoutElapsed or
-            // ConnectToDevice.
+            // The scan is not awaited. IsScanning is cleared again by ScanTimeoutElapsed,
+            // StopScanningForDevices or ConnectToDevice.
             _bluetoothAdapter.StartScanningForDevicesAsync();
         }
 
@@ -116,6 +116,8 @@ namespace CalriNia
             if (IsScanning)
             {
                 await App.BleCom.BluetoothAdapter.StopScanningForDevicesAsync();
+                // A stopped scan raises no ScanTimeoutElapsed.
+                IsScanning = false;
             }
         }
 
@@ -267,8 +269,7 @@ namespace CalriNia
         {
             try
             {
-                // Errors here are swallowed. On failure ToSimblee can stay null without the
-                // caller's catch running.
+                // Errors here are passed on, so the caller's catch disconnects and cleans up.
                 ToSimblee = await SimbleeService.GetCharacteristicAsync(Guid.Parse(SIMBLEE_CHAR_GUID_WRITE));
                 if (ToSimblee != null)
                 {
@@ -279,7 +280,7 @@ namespace CalriNia
             }
             catch (Exception e)
             {
-
+                throw;
             }
         }
 
@@ -303,7 +304,8 @@ namespace CalriNia
                 }
                 catch (Exception e)
                 {
-
+                    // Passed on, so the caller's catch disconnects and cleans up.
+                    throw;
                 }
             }
         }

@@ -80,19 +80,16 @@ namespace CalriNia
         public async Task<UISettings> GetUISettingsAsync(int id)
         {
             await initialized;
-            // UISettings.ID has no setter, so sqlite-net keeps no column for it: the rows are
-            // filtered by the ID their constructor gives.
-            return (await database.Table<UISettings>().ToListAsync()).Find(s => s.ID == id);
+            return await database.FindAsync<UISettings>(id);
         }
 
         /// <summary>
-        /// Stores the UI settings as the one row of their table.
+        /// Stores the UI settings in the row of their ID.
         /// </summary>
         public async Task<int> SaveUISettingsAsync(UISettings settings)
         {
             await initialized;
-            await database.DeleteAllAsync<UISettings>();
-            return await database.InsertAsync(settings);
+            return await database.InsertOrReplaceAsync(settings);
         }
     }
 }

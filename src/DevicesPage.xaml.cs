@@ -13,5 +13,18 @@ namespace CalriNia
             // hold this view model.
             BindingContext = new DevicesPageViewModel(Navigation);
         }
+
+        // The shared adapter holds the view model only while the page is shown.
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            App.BleCom.BluetoothAdapter.DeviceDiscovered += ((DevicesPageViewModel)BindingContext).DeviceDiscovered;
+        }
+
+        protected override void OnDisappearing()
+        {
+            App.BleCom.BluetoothAdapter.DeviceDiscovered -= ((DevicesPageViewModel)BindingContext).DeviceDiscovered;
+            base.OnDisappearing();
+        }
     }
 }

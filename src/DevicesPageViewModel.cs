@@ -46,9 +46,7 @@ namespace CalriNia
             RefreshCommand = new Command(async () => await RefreshDeviceList());
             ConnectCommand = new Command<IDevice>(ConnectOrDisconnect);
 
-            // Subscribes to the shared adapter and never unsubscribes, so the adapter keeps this
-            // view model alive.
-            App.BleCom.BluetoothAdapter.DeviceDiscovered += DeviceDiscovered;
+            // DevicesPage subscribes DeviceDiscovered to the shared adapter while it is shown.
             
             ScanForDevices();
 
@@ -132,7 +130,8 @@ namespace CalriNia
         private async Task DisconnectFromDevice(IDevice device)
         {
             await App.BleCom.DisconnectFromDevice();
-            await RefreshDeviceList();
+            // This runs in Task.Run; the list is bound to the page, so it is refreshed on the UI thread.
+            Device.BeginInvokeOnMainThread(async () => await RefreshDeviceList());
         }
 
         public void DeviceDiscovered(object sender, DeviceEventArgs e)

@@ -20,12 +20,30 @@ namespace CalriNia
             // later.
             pvBloodPressure.HeightRequest = App.ScreenHeight * 0.7;
         }
+
+        // The module holds the view model only while the page is shown.
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            App.BleCom.HealthParamsUpdated += ((HistoryPageViewModel)BindingContext).HealthParamsUpdated;
+        }
+
+        protected override void OnDisappearing()
+        {
+            App.BleCom.HealthParamsUpdated -= ((HistoryPageViewModel)BindingContext).HealthParamsUpdated;
+            base.OnDisappearing();
+        }
+
+        private double allocatedWidth, allocatedHeight;
+
         protected override void OnSizeAllocated(double width, double height)
         {
-            // Re-layout only when the size differs from the stored App values, which are then
-            // overwritten, so repeated allocations of the same size skip the work.
-            if (App.ScreenWidth != width || App.ScreenHeight != height)
+            // Re-layout only when the size differs from the one this page was last laid out at; the
+            // App values are then overwritten, so repeated allocations of the same size skip the work.
+            if (allocatedWidth != width || allocatedHeight != height)
             {
+                allocatedWidth = width;
+                allocatedHeight = height;
                 App.ScreenWidth = width;
                 App.ScreenHeight = height;
 

@@ -40,9 +40,7 @@ namespace CalriNia
             Axis = Axes.None;
             AverageMeasurements = new List<Measurement>();
 
-            // The handler is subscribed here and never removed, so the event source holds this
-            // view model for as long as it lives.
-            App.BleCom.HealthParamsUpdated += HealthParamsUpdated;
+            // HistoryPage subscribes HealthParamsUpdated to the module while it is shown.
 
             InitBloodPressureValues();
             InitTendencySBP();
@@ -969,7 +967,7 @@ namespace CalriNia
         /// Live readings arrive from the BLE layer; a reading with SBP or DBP of 0 is ignored so
         /// the series never holds a zero that CropDatapoints would read as "no point".
         /// </summary>
-        private void HealthParamsUpdated(object sender, HealthParamsUpdatedEventArgs args)
+        public void HealthParamsUpdated(object sender, HealthParamsUpdatedEventArgs args)
         {
             try
             {

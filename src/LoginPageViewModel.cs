@@ -41,9 +41,11 @@ namespace CalriNia
 
         private async void Button_ClickedAsync(object sender)
         {
-            if (login_passsword != null && login_passsword.All(char.IsDigit) && login_passsword != "")
+            // TryParse turns down what int.Parse would throw on: digits of other scripts and
+            // numbers too long for an int.
+            if (login_passsword != null && login_passsword.All(char.IsDigit) && login_passsword != "" && int.TryParse(login_passsword, out int pin))
             {
-                if (int.Parse(login_passsword) <= 11000 && int.Parse(login_passsword) >= 10000)
+                if (pin <= 11000 && pin >= 10000)
                 {
                     UserDialogs.Instance.Toast("Success");
                     App.uisettings.LoginSuccess = true;

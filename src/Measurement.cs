@@ -144,7 +144,8 @@ namespace CalriNia
         {
             string output = "";
             string SEP = ",";
-            output += username + SEP;
+            // A name with a comma, quote or line break is quoted, so the row keeps its columns.
+            output += (username.IndexOfAny(new[] { ',', '"', '\n' }) < 0 ? username : "\"" + username.Replace("\"", "\"\"") + "\"") + SEP;
             output += Datetime.ToString() + SEP;
             output += SBP.ToString() + SEP;
             output += DBP.ToString() + SEP;

@@ -13,9 +13,22 @@ namespace CalriNia
         {
             InitializeComponent();
             BindingContext = new MeasurementPageViewModel(Navigation);
+        }
 
+        // The page listens to the module while it is shown, so a page that the menu replaced is
+        // released and stops redrawing.
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
             App.BleCom.EcgPulseUpdated += EcgPulseUpdated;
             App.BleCom.HealthParamsUpdated += HealthParamsUpdated;
+        }
+
+        protected override void OnDisappearing()
+        {
+            App.BleCom.EcgPulseUpdated -= EcgPulseUpdated;
+            App.BleCom.HealthParamsUpdated -= HealthParamsUpdated;
+            base.OnDisappearing();
         }
 
         public void EcgPulseUpdated(object sender, EcgPulseUpdatedEventArgs args)
@@ -37,12 +50,17 @@ namespace CalriNia
             });
         }
 
+        private double allocatedWidth, allocatedHeight;
+
         protected override void OnSizeAllocated(double width, double height)
         {
             // OnSizeAllocated runs again after the size requests below change the layout. Acting
-            // only on a real size change stops that from looping.
-            if (App.ScreenWidth != width || App.ScreenHeight != height)
+            // only on a real change of this page's size stops that from looping; a new page at the
+            // stored screen size is still laid out.
+            if (allocatedWidth != width || allocatedHeight != height)
             {
+                allocatedWidth = width;
+                allocatedHeight = height;
                 App.ScreenWidth = width;
                 App.ScreenHeight = height;
 

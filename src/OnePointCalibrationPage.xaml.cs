@@ -16,15 +16,28 @@ namespace CalriNia
 
             this.BindingContext = new OnePointCalibrationPageViewModel(Navigation);
 
-            App.BleCom.EcgPulseUpdated += EcgPulseUpdated;
-            App.BleCom.HealthParamsUpdated += HealthParamsUpdated;
-
             // Sizes are taken from the stored screen height at construction and are not recomputed
             // on rotation.
             lblGuide.HeightRequest = App.ScreenHeight * 0.2;
 
             roECG.Height = App.ScreenHeight * 0.15;
             roPulse.Height = App.ScreenHeight * 0.15;
+        }
+
+        // The page listens to the module while it is shown, so a page left through the menu is
+        // released and its handlers stop.
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            App.BleCom.EcgPulseUpdated += EcgPulseUpdated;
+            App.BleCom.HealthParamsUpdated += HealthParamsUpdated;
+        }
+
+        protected override void OnDisappearing()
+        {
+            App.BleCom.EcgPulseUpdated -= EcgPulseUpdated;
+            App.BleCom.HealthParamsUpdated -= HealthParamsUpdated;
+            base.OnDisappearing();
         }
 
         public void EcgPulseUpdated(object sender, EcgPulseUpdatedEventArgs args)
@@ -55,13 +68,17 @@ namespace CalriNia
             });
         }
 
+        private double allocatedWidth, allocatedHeight;
+
         protected override void OnSizeAllocated(double width, double height)
         {
-            // Layout is re-applied only when the allocated size differs from the stored one,
-            // because repeated calls with the same size would otherwise re-run the layout switch
-            // and reset the drawn signals each time.
-            if(App.ScreenWidth != width || App.ScreenHeight != height)
+            // Layout is re-applied only when the allocated size differs from the one this page was
+            // last laid out at, because repeated calls with the same size would otherwise re-run the
+            // layout switch and reset the drawn signals each time.
+            if(allocatedWidth != width || allocatedHeight != height)
             {
+                allocatedWidth = width;
+                allocatedHeight = height;
                 App.ScreenWidth = width;
                 App.ScreenHeight = height;
 

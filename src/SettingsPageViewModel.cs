@@ -231,14 +231,25 @@ namespace CalriNia
         {
             IsExporting = true;
             
-            if(await App.Permissions.CheckStoragePermission())
+            try
             {
+                if(await App.Permissions.CheckStoragePermission())
+                {
 
-                List<Measurement> measurements = await App.DataStorage.Database.GetMeasurementsAsync();
-                List<User> users = await App.DataStorage.Database.GetUsersAsync();
+                    List<Measurement> measurements = await App.DataStorage.Database.GetMeasurementsAsync();
+                    List<User> users = await App.DataStorage.Database.GetUsersAsync();
 
-                App.FileIO.WriteMeasurementsToCSV(users, measurements);
-                UserDialogs.Instance.Toast(AppResources.CSV_Success);
+                    // False when the file could not be written.
+                    if (App.FileIO.WriteMeasurementsToCSV(users, measurements))
+                        UserDialogs.Instance.Toast(AppResources.CSV_Success);
+                    else
+                        UserDialogs.Instance.Toast(AppResources.Dialog_Error);
+                }
+            }
+            catch (Exception)
+            {
+                // A failed read of the database or of the documents folder ends the export too.
+                UserDialogs.Instance.Toast(AppResources.Dialog_Error);
             }
 
             IsExporting = false;

@@ -12,7 +12,7 @@ namespace CalriNia
         /// Primary key used for database.
         /// </summary>
         [PrimaryKey]
-        public int ID { get; }
+        public int ID { get; set; }
         /// <summary>
         /// Previous login success.
         /// </summary>
@@ -25,7 +25,7 @@ namespace CalriNia
 
         public UISettings()
         {
-            // The only way to set ID, since the property has no setter.
+            // Settings are kept in the one row with ID 0.
             this.ID = 0;
             this.LoginDate = DateTime.Now;
             this.LoginSuccess = false;

@@ -54,7 +54,8 @@ namespace CalriNia
 
             ItemSelectedCommand = new Command<User>(SelectUser);
 
-            Task.Run(() => LoadUsers());
+            // The bound list is set on the UI thread.
+            Device.BeginInvokeOnMainThread(async () => await LoadUsers());
         }
 
         /// <summary>

@@ -21,6 +21,11 @@ namespace CalriNia.Tests
 
             Assert.Equal(new[] { 1, 2 }, (await database.GetMeasurementsAsync(1)).Select(m => m.SBP));
             Assert.Null(await database.GetUISettingsAsync(0));
+
+            // The settings row is updated by its key.
+            await database.SaveUISettingsAsync(new UISettings());
+            await database.SaveUISettingsAsync(new UISettings { LoginSuccess = true });
+            Assert.True((await database.GetUISettingsAsync(0)).LoginSuccess);
         }
     }
 }

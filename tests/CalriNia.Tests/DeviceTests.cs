@@ -34,8 +34,25 @@ namespace CalriNia.Tests
 
             // A refresh lists the connected module first, and its button disconnects it.
             phone.Run("menu Devices", "tap Refresh", "wait 1").Shows("row 1: BPM-Module 1\n  row 1: [Disconnect]");
+            int changes = 0, offMain = 0;
+            phone.OnMain(() =>
+            {
+                ((DevicesPageViewModel)phone.Host.VisiblePage.BindingContext).DiscoveredDevices.CollectionChanged += (s, e) =>
+                {
+                    changes++;
+                    offMain += Device.IsInvokeRequired ? 1 : 0;
+                };
+                return true;
+            });
             phone.Run("tap Disconnect 1");
-            phone.WaitFor(() => App.BleCom.ConnectedDevice == null);
+            phone.WaitFor(() => App.BleCom.ConnectedDevice == null && changes > 0);
+            // The list that the page shows is refreshed on the UI thread.
+            Assert.Equal(0, phone.OnMain(() => offMain));
+
+            // A scan that is stopped no longer shows as running.
+            phone.WaitFor(() => App.BleCom.IsScanning);
+            phone.OnMain(() => App.BleCom.StopScanningForDevices());
+            Assert.False(phone.OnMain(() => App.BleCom.IsScanning));
         }
 
         [Fact]
@@ -46,6 +63,12 @@ namespace CalriNia.Tests
             phone.WaitFor(() => App.DataStorage.CurrentSBP != 0, 6);
             string folder = Path.Combine(phone.Folder, "snap");
             string screen = phone.Run("menu Measurement", "wait 0.5", "snap " + folder);
+            // A measurement page opened again at the same size is laid out too, and only the shown
+            // page listens to the module.
+            screen.Shows("canvas skEcg: 340x128");
+            phone.Run("menu Measurement");
+            var listeners = typeof(BleCom).GetField("EcgPulseUpdated", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            Assert.Single(phone.OnMain(() => ((Delegate)listeners.GetValue(App.BleCom)).GetInvocationList()), d => d.Target is MeasurementPage);
 
             var (sbp, dbp, hr) = phone.OnMain(() => (App.DataStorage.CurrentSBP, App.DataStorage.CurrentDBP, App.DataStorage.CurrentHR));
             Assert.InRange(sbp, 100, 140);

@@ -141,6 +141,20 @@ namespace CalriNia.Tests
             Assert.Equal("User,Date and time,SBP,DBP,HR", lines[0]);
             Assert.Equal((await App.DataStorage.Database.GetMeasurementsAsync()).Count, lines.Length - 1);
             Assert.Contains("Lena," + new DateTime(2026, 11, 3, 7, 45, 0) + ",118,77,64", lines);
+
+            // No documents folder can be made: the export ends with an error, not a busy page.
+            Directory.Delete(documents, true);
+            File.WriteAllText(documents, "");
+            try
+            {
+                string failed = phone.Run("tap Export", "wait 0.5");
+                failed.Shows("Toast: Error");
+                Assert.DoesNotContain("(busy)", failed.Substring(failed.IndexOf("== Settings", 1)));
+            }
+            finally
+            {
+                File.Delete(documents);
+            }
         }
 
         [Fact]

@@ -44,17 +44,20 @@ namespace CalriNia.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "calrinia-login-" + Guid.NewGuid().ToString("N"));
             string[] screens = Phone.RunHost(folder, "yes", "wait 3", "enter entPassword 9999", "tap btnLogin", "enter entPassword 10a00", "tap btnLogin",
+                "enter entPassword 123456789012", "tap btnLogin", "enter entPassword \u0661\u0660\u0665\u0660\u0660", "tap btnLogin",
                 "enter entPassword 11000", "tap btnLogin", "wait 0.5").Split("\n> ");
             string next = Phone.RunHost(folder, "wait 3");
 
             Assert.StartsWith("wait 3\n== Login\n", screens[2]);
-            foreach (var wrong in new[] { screens[4], screens[6] })
+            // Too long for an int, and digits of another script: turned down, not a crash.
+            foreach (var wrong in new[] { screens[4], screens[6], screens[8], screens[10] })
             {
                 Assert.StartsWith("tap btnLogin\n== Login\n", wrong);
                 wrong.Shows("Toast: Wrong PIN");
             }
-            screens[8].Shows("Toast: Success");
-            Assert.StartsWith("wait 0.5\n== Measurement\n", screens[9]);
+            screens[12].Shows("Toast: Success");
+            Assert.StartsWith("wait 0.5\n== Measurement\n", screens[13]);
+            Assert.DoesNotContain("Exception", string.Concat(screens));
             Assert.StartsWith("wait 3\n== Measurement\n", next.Substring(next.IndexOf("> ") + 2));
             Assert.DoesNotContain("== Login", next);
         }
