@@ -21,11 +21,11 @@ namespace CalriNia
 
         private string ReadLicenseFile(string licensefile)
         {
-            var @assembly = typeof(Library).GetTypeInfo().Assembly;
+            var assembly = typeof(Library).GetTypeInfo().Assembly;
             // The resource name must match the file's embedded path, "CalriNia.Licenses." plus the
             // name given; a missing file yields a null stream and the StreamReader constructor
             // throws.
-            System.IO.Stream stream = @assembly.GetManifestResourceStream($"CalriNia.Licenses.{licensefile}");
+            System.IO.Stream stream = assembly.GetManifestResourceStream($"CalriNia.Licenses.{licensefile}");
             string text = "";
             using (var reader = new System.IO.StreamReader(stream))
             {

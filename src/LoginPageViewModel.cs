@@ -10,7 +10,7 @@ namespace CalriNia
 {
     public class LoginPageViewModel
     {
-        private string login_passsword;
+        private string login_password;
 
         public ICommand Login_Command { get; set; }
 
@@ -18,14 +18,14 @@ namespace CalriNia
         {
             get
             {
-                return login_passsword;
+                return login_password;
             }
 
             set
             {
-                if (login_passsword == value)
+                if (login_password == value)
                     return;
-                login_passsword = value;
+                login_password = value;
                 OnPropertyChanged();
             }
         }
@@ -43,7 +43,7 @@ namespace CalriNia
         {
             // TryParse turns down what int.Parse would throw on: digits of other scripts and
             // numbers too long for an int.
-            if (login_passsword != null && login_passsword.All(char.IsDigit) && login_passsword != "" && int.TryParse(login_passsword, out int pin))
+            if (login_password != null && login_password.All(char.IsDigit) && login_password != "" && int.TryParse(login_password, out int pin))
             {
                 if (pin <= 11000 && pin >= 10000)
                 {

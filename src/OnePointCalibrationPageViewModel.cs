@@ -196,10 +196,10 @@ namespace CalriNia
                 App.DataStorage.CurrentUser.MeasuredBP = MeasuredBP;
 
                 int offsetSys = enteredBP.Systolic - MeasuredBP.Systolic;
-                int offsetDis = enteredBP.Diastolic - MeasuredBP.Diastolic;
+                int offsetDia = enteredBP.Diastolic - MeasuredBP.Diastolic;
 
                 App.DataStorage.CurrentUser.OffsetSys += offsetSys;
-                App.DataStorage.CurrentUser.OffsetDia += offsetDis;
+                App.DataStorage.CurrentUser.OffsetDia += offsetDia;
 
                 App.DataStorage.CurrentUser.GainSys = 1f;
                 App.DataStorage.CurrentUser.GainDia = 1f;
