@@ -1,4 +1,5 @@
 using FluentValidation;
+using static CalriNia.Globals;
 
 namespace CalriNia
 {
@@ -10,8 +11,8 @@ namespace CalriNia
     {
         public BPValidator()
         {
-            RuleFor(bp => bp.Systolic).InclusiveBetween(70, 250).WithMessage(AppResources.BP_Validator_Systolic + " " + 70 + " - " + 250);
-            RuleFor(bp => bp.Diastolic).InclusiveBetween(30, 150).WithMessage(AppResources.BP_Validator_Diastolic + " " + 30 + " - " + 150).LessThan(bp => bp.Systolic).WithMessage(AppResources.BP_Validator_Smaller);
+            RuleFor(bp => bp.Systolic).InclusiveBetween(SYS_MIN, SYS_MAX).WithMessage(AppResources.BP_Validator_Systolic + " " + SYS_MIN + " - " + SYS_MAX);
+            RuleFor(bp => bp.Diastolic).InclusiveBetween(DIA_MIN, DIA_MAX).WithMessage(AppResources.BP_Validator_Diastolic + " " + DIA_MIN + " - " + DIA_MAX).LessThan(bp => bp.Systolic).WithMessage(AppResources.BP_Validator_Smaller);
         }
 
         /// <summary>
@@ -20,8 +21,8 @@ namespace CalriNia
         /// </summary>
         public BPValidator(bool test) // Used for Unit Testing
         {
-            RuleFor(bp => bp.Systolic).InclusiveBetween(70, 250);
-            RuleFor(bp => bp.Diastolic).InclusiveBetween(30, 150).LessThan(bp => bp.Systolic);
+            RuleFor(bp => bp.Systolic).InclusiveBetween(SYS_MIN, SYS_MAX);
+            RuleFor(bp => bp.Diastolic).InclusiveBetween(DIA_MIN, DIA_MAX).LessThan(bp => bp.Systolic);
         }
     }
 }

@@ -36,8 +36,7 @@ namespace CalriNia
         /// </summary>
         const int HEALTH_PARAM_DELAY = 5;
         /// <summary>
-        /// Starting values Reset restores; they match the initializers on CumulativeVT,
-        /// CumulativeSDNN and CumulativePWV.
+        /// Starting values of CumulativeVT, CumulativeSDNN and CumulativePWV, restored by Reset.
         /// </summary>
         private const float CumulativeVT_default = 100f;
         private const float CumulativeSDNN_default = 100f;
@@ -129,9 +128,9 @@ namespace CalriNia
         /// Exponentially smoothed values; the start values seed the filter until enough readings
         /// arrive.
         /// </summary>
-        public float CumulativeVT { private set; get; } = 100f;
-        public float CumulativeSDNN { private set; get; } = 100f;
-        public float CumulativePWV { private set; get; } = 300f;
+        public float CumulativeVT { private set; get; } = CumulativeVT_default;
+        public float CumulativeSDNN { private set; get; } = CumulativeSDNN_default;
+        public float CumulativePWV { private set; get; } = CumulativePWV_default;
         #endregion
 
         private Database database;

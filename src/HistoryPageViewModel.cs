@@ -4,6 +4,7 @@ using OxyPlot.Series;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static CalriNia.Globals;
 
 namespace CalriNia
 {
@@ -143,8 +144,8 @@ namespace CalriNia
             // minimum, including the 0 of an empty day, are drawn white through LowColor.
             TendencySBPPlotModel.Axes.Add(new LinearColorAxis()
             {
-                Minimum = 70,
-                Maximum = 250,
+                Minimum = SYS_MIN,
+                Maximum = SYS_MAX,
                 Palette = OxyPalettes.Jet(180),
                 LowColor = OxyColor.FromRgb(255, 255, 255),
                 IsPanEnabled = false,
@@ -179,8 +180,8 @@ namespace CalriNia
 
             TendencyDBPPlotModel.Axes.Add(new LinearColorAxis()
             {
-                Minimum = 30,
-                Maximum = 150,
+                Minimum = DIA_MIN,
+                Maximum = DIA_MAX,
                 Palette = OxyPalettes.Jet(120),
                 LowColor = OxyColor.FromRgb(255, 255, 255),
                 Title = AppResources.History_Days,
@@ -215,8 +216,8 @@ namespace CalriNia
 
             TendencyPWVPlotModel.Axes.Add(new LinearColorAxis()
             {
-                Minimum = 300,
-                Maximum = 1300,
+                Minimum = PWV_MIN,
+                Maximum = PWV_MAX,
                 Palette = OxyPalettes.Jet(1000),
                 LowColor = OxyColor.FromRgb(255, 255, 255),
                 IsPanEnabled = false,
@@ -250,8 +251,8 @@ namespace CalriNia
 
             TendencyVTPlotModel.Axes.Add(new LinearColorAxis()
             {
-                Minimum = 0,
-                Maximum = 200,
+                Minimum = VT_MIN,
+                Maximum = VT_MAX,
                 Palette = OxyPalettes.Jet(200),
                 LowColor = OxyColor.FromRgb(255, 255, 255),
                 IsPanEnabled = false,
@@ -285,8 +286,8 @@ namespace CalriNia
 
             TendencySDNNPlotModel.Axes.Add(new LinearColorAxis()
             {
-                Minimum = 0,
-                Maximum = 200,
+                Minimum = SDNN_MIN,
+                Maximum = SDNN_MAX,
                 Palette = OxyPalettes.Jet(200),
                 LowColor = OxyColor.FromRgb(255, 255, 255),
                 IsPanEnabled = false,

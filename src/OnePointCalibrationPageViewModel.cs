@@ -164,7 +164,7 @@ namespace CalriNia
                 case 3:
                     Infotext = AppResources.Calibration_1P_Step4;
                     Buttontext = AppResources.Calibration_Finish;
-                    MeasuredBP = App.Calc.GetMedianBP(App.DataStorage.HealthParamsBuffer, 20);
+                    MeasuredBP = App.Calc.GetMedianBP(App.DataStorage.HealthParamsBuffer, Globals.MEDIAN_SECONDS);
 
                     IsFinished = true;
 

@@ -1,5 +1,6 @@
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
+using static CalriNia.Globals;
 
 namespace CalriNia
 {
@@ -102,7 +103,7 @@ namespace CalriNia
         {
             PaintScale(e, color_VT);
 
-            float cumulative = GetPaintableValue(App.DataStorage.CumulativeVT, 0, 200);
+            float cumulative = GetPaintableValue(App.DataStorage.CumulativeVT, VT_MIN, VT_MAX);
 
             PaintScaleMarker(e, cumulative);
         }
@@ -111,7 +112,7 @@ namespace CalriNia
         {
             PaintScale(e, color_SDNN);
 
-            float cumulative = GetPaintableValue(App.DataStorage.CumulativeSDNN, 0, 200);
+            float cumulative = GetPaintableValue(App.DataStorage.CumulativeSDNN, SDNN_MIN, SDNN_MAX);
 
             PaintScaleMarker(e, cumulative);
         }
@@ -121,7 +122,7 @@ namespace CalriNia
             PaintScale(e, color_PWV);
 
             // The PWV scale maps 300..1300 onto 0..1, so 800 gives 0.5.
-            float cumulative = GetPaintableValue(App.DataStorage.CumulativePWV, 300, 1300);
+            float cumulative = GetPaintableValue(App.DataStorage.CumulativePWV, PWV_MIN, PWV_MAX);
 
             PaintScaleMarker(e, cumulative);
         }
