@@ -267,20 +267,13 @@ namespace CalriNia
         //Gets the Write Characteristic
         private async Task StartSimbleeWriter()
         {
-            try
+            // Errors here are passed on, so the caller's catch disconnects and cleans up.
+            ToSimblee = await SimbleeService.GetCharacteristicAsync(Guid.Parse(SIMBLEE_CHAR_GUID_WRITE));
+            if (ToSimblee != null)
             {
-                // Errors here are passed on, so the caller's catch disconnects and cleans up.
-                ToSimblee = await SimbleeService.GetCharacteristicAsync(Guid.Parse(SIMBLEE_CHAR_GUID_WRITE));
-                if (ToSimblee != null)
-                {
-                    // Writes are sent without acknowledgement, which trades delivery confirmation
-                    // for throughput.
-                    ToSimblee.WriteType = CharacteristicWriteType.WithoutResponse;
-                }
-            }
-            catch (Exception e)
-            {
-                throw;
+                // Writes are sent without acknowledgement, which trades delivery confirmation
+                // for throughput.
+                ToSimblee.WriteType = CharacteristicWriteType.WithoutResponse;
             }
         }
 
@@ -290,22 +283,15 @@ namespace CalriNia
             // Only the first of the three read characteristics is subscribed.
             for (int i = 0; i < 1; i++) //Only the 1st characteristic is needed for now
             {
-                try
+                // Errors here are passed on, so the caller's catch disconnects and cleans up.
+                FromSimblee = await SimbleeService.GetCharacteristicAsync(Guid.Parse(SIMBLEE_CHAR_GUID_READ[i]));
+                if (FromSimblee != null)
                 {
-                    FromSimblee = await SimbleeService.GetCharacteristicAsync(Guid.Parse(SIMBLEE_CHAR_GUID_READ[i]));
-                    if (FromSimblee != null)
-                    {
-                        // Removing the handler before adding it keeps repeated initialisation from
-                        // attaching ReceivePacket twice.
-                        FromSimblee.ValueUpdated -= ReceivePacket;
-                        FromSimblee.ValueUpdated += ReceivePacket;
-                        await FromSimblee.StartUpdatesAsync();
-                    }
-                }
-                catch (Exception e)
-                {
-                    // Passed on, so the caller's catch disconnects and cleans up.
-                    throw;
+                    // Removing the handler before adding it keeps repeated initialisation from
+                    // attaching ReceivePacket twice.
+                    FromSimblee.ValueUpdated -= ReceivePacket;
+                    FromSimblee.ValueUpdated += ReceivePacket;
+                    await FromSimblee.StartUpdatesAsync();
                 }
             }
         }
@@ -322,7 +308,7 @@ namespace CalriNia
             {
                 PrevResult = result;
                 // Only full 20-byte packets go to the protocol parser. Shorter ones are ignored.
-                if (incomingBytes.Count() == 20) //incomingBytes length is cut of if too long
+                if (incomingBytes.Length == 20) //incomingBytes length is cut of if too long
                 {
                     NautilusCom.receivePacket(incomingBytes);
                 }

@@ -77,8 +77,8 @@ namespace CalriNia
         {
             // Devices in any other state, such as Connecting, are ignored. The work runs off the
             // UI thread through Task.Run.
-            if (device.State == Plugin.BLE.Abstractions.DeviceState.Disconnected) { Task.Run(() => ConnectToDevice(device)); }
-            if (device.State == Plugin.BLE.Abstractions.DeviceState.Connected) { Task.Run(() => DisconnectFromDevice(device)); }
+            if (device.State == DeviceState.Disconnected) { Task.Run(() => ConnectToDevice(device)); }
+            if (device.State == DeviceState.Connected) { Task.Run(() => DisconnectFromDevice(device)); }
         }
 
         private async Task ConnectToDevice(IDevice device)

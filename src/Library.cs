@@ -26,12 +26,10 @@ namespace CalriNia
             // name given; a missing file yields a null stream and the StreamReader constructor
             // throws.
             System.IO.Stream stream = assembly.GetManifestResourceStream($"CalriNia.Licenses.{licensefile}");
-            string text = "";
             using (var reader = new System.IO.StreamReader(stream))
             {
-                text = reader.ReadToEnd();
+                return reader.ReadToEnd();
             }
-            return text;
         }
     }
 }

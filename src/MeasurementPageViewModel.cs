@@ -119,7 +119,7 @@ namespace CalriNia
                     }
 
 
-                    Device.BeginInvokeOnMainThread(() => (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(DevicesPage))));
+                    Device.BeginInvokeOnMainThread(() => (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new DevicesPage()));
                 }
             }
 
@@ -127,7 +127,7 @@ namespace CalriNia
             else
             {
                 // Runs after the main page that is being built here has been put up.
-                Device.BeginInvokeOnMainThread(() => (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage((Page)Activator.CreateInstance(typeof(DevicesPage))));
+                Device.BeginInvokeOnMainThread(() => (Application.Current.MainPage as MasterDetailPage).Detail = new NavigationPage(new DevicesPage()));
             }
         }
     }

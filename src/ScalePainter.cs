@@ -135,7 +135,7 @@ namespace CalriNia
         {
             cumulative = (cumulative < min) ? min : cumulative;
             cumulative = (cumulative > max) ? max : cumulative;
-            return (float)(cumulative - min) / (float)(max - min);
+            return (cumulative - min) / (max - min);
         }
     }
 }

@@ -172,8 +172,7 @@ namespace CalriNia
 
             LastPointEcg = new SKPoint(0, e.Info.Height / 2);
 
-            string lbl_EKG = AppResources.ECG;
-            canvas.DrawText(lbl_EKG, PADDING, PaintEcg.TextSize, PaintEcg);
+            canvas.DrawText(AppResources.ECG, PADDING, PaintEcg.TextSize, PaintEcg);
         }
 
         private void InitPulse(SKPaintSurfaceEventArgs e)
@@ -184,8 +183,7 @@ namespace CalriNia
 
             LastPointPulse = new SKPoint(0, e.Info.Height / 2);
 
-            string lbl_Pulse = AppResources.Pulse;
-            canvas.DrawText(lbl_Pulse, PADDING, PaintPulse.TextSize, PaintPulse);
+            canvas.DrawText(AppResources.Pulse, PADDING, PaintPulse.TextSize, PaintPulse);
 
         }
 
@@ -228,8 +226,7 @@ namespace CalriNia
         private float ConvertAS7024Ecg(ushort val)
         {
             // Converts raw counts to volts, so a raw 6825 gives 1.0 and a raw 6100 gives 0.
-            double new_val = (val - 6100f) / 725f;
-            return (float)new_val;
+            return (val - 6100f) / 725f;
         }
 
         private float ConvertAS7024Pulse(ushort val)

@@ -180,10 +180,10 @@ namespace CalriNia
         {
             UserData_t data = new UserData_t();
             // Byte casts keep only the low 8 bits, so values above 255 wrap, e.g. 300 becomes 44.
-            data.age =  (Byte)(Age);
+            data.age = (byte)Age;
 
             // Sex
-            data.userInfo = (Byte)(Sex);
+            data.userInfo = (byte)Sex;
             
             // Format
             data.userInfo += 0x2;
@@ -197,12 +197,12 @@ namespace CalriNia
             else
                 data.userInfo += 0x20;
 
-            data.weight = (Byte)(Weight);
-            data.height = (Byte)(Height);
-            data.artLen = (Byte)(ArterialLength);
+            data.weight = (byte)Weight;
+            data.height = (byte)Height;
+            data.artLen = (byte)ArterialLength;
             // Int16 casts keep only the low 16 bits of the offsets.
-            data.offSys = (Int16)(OffsetSys);
-            data.offDia = (Int16)(OffsetDia);
+            data.offSys = (short)OffsetSys;
+            data.offDia = (short)OffsetDia;
             data.gainSys = GainSys;
             data.gainDia = GainDia;
 

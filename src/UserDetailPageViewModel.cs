@@ -125,7 +125,6 @@ namespace CalriNia
 
             User = user;
 
-            UnitName = "Metric";
             currentUnit = Globals.SystemOfUnits.Unit.Metric;
 
             UnitName = "Metric";
