@@ -2,36 +2,6 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Plugin.BLE;
-using Plugin.BLE.Abstractions.Contracts;
-using Plugin.BLE.Abstractions.EventArgs;
-using Plugin.BLE.Abstractions.Exceptions;
-
-using SQLite;
-
-using SkiaSharp;
-using SkiaSharp.Views.Forms;
-
-using OxyPlot;
-using OxyPlot.Series;
-using OxyPlot.Annotations;
-using OxyPlot.Axes;
-
-using Plugin.Settings;
-using Plugin.Settings.Abstractions;
-
-using FluentValidation;
-
-using System.Timers;
-
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
-
-using Plugin.LocalNotifications;
-
-using Acr.UserDialogs;
-
-using System.Net.NetworkInformation;
 
 namespace CalriNia
 {

@@ -98,10 +98,7 @@ namespace CalriNia
             throw new NotSupportedException();
         }
     }
-}
 
-namespace CalriNia
-{
     class ZeroToStringConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
